@@ -1,0 +1,30 @@
+namespace EnglishTrainer
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Text.Json;
+
+    /// <summary>
+    /// Provides shared access to the list of words used by the trainer.
+    /// </summary>
+    public static partial class WordBank
+    {
+        /// <summary>
+        /// Represents a list of <see cref="Word"/> objects in the word bank.
+        /// </summary>
+        /// <remarks>
+        /// This private static field is used internally by the <see cref="WordBank"/> class to store and manage the collection
+        /// of words. It is initialized as an empty list.
+        /// </remarks>
+        private static List<Word> wordList = [];
+
+        /// <summary>
+        /// Represents a random number generator instance used for producing random numerical values.
+        /// </summary>
+        /// <remarks>
+        /// This variable is a static and read-only field of type <see cref="Random"/>, creating a shared instance accessible across
+        /// the class.
+        /// </remarks>
+        private static readonly Random random = new();
+    }
+}
