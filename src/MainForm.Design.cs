@@ -73,6 +73,8 @@ namespace EnglishTrainer
 
     private void BtnStop_Click(object? sender, EventArgs e)
     {
+        _pendingTimer?.Stop();
+        session = new TrainingSession();
         ResetUI();
     }
 
@@ -471,8 +473,8 @@ namespace EnglishTrainer
         double rate = session.CorrectCount + session.WrongCount > 0
             ? (double)session.CorrectCount / (session.CorrectCount + session.WrongCount) * 100
             : 0;
-        lblStatus.Text = $"训练完成！正确率: {rate:F1}%  ({session.CorrectCount}/{session.CorrectCount + session.WrongCount})";
         ResetUI();
+        lblStatus.Text = $"训练完成！正确率: {rate:F1}%  ({session.CorrectCount}/{session.CorrectCount + session.WrongCount})";
 
         // 训练结束后触发一次异步同步（静默，不弹窗）
         try

@@ -5,9 +5,6 @@ namespace EnglishTrainer;
 /// </summary>
 public static partial class WordBank
 {
-    private static List<Word> wordList = LoadWords();
-    private static readonly Random random = new();
-
     /// <summary>
     /// Return a copy of all words in the bank.
     /// </summary>

@@ -29,7 +29,7 @@ namespace EnglishTrainer
     /// <summary>
     /// 按学习类型的统计数据
     /// </summary>
-    public class TierStat
+    public class TierStat : IEffectiveStat
     {
         [JsonPropertyName("cumulativeEffectiveDays")]
         public int CumulativeEffectiveDays { get; set; }
@@ -56,7 +56,7 @@ namespace EnglishTrainer
     /// <summary>
     /// 按测试模式的统计数据
     /// </summary>
-    public class ModeStat
+    public class ModeStat : IEffectiveStat
     {
         [JsonPropertyName("cumulativeEffectiveDays")]
         public int CumulativeEffectiveDays { get; set; }

@@ -11,7 +11,7 @@ namespace EnglishTrainer;
 /// </summary>
 public static class UpdateChecker
 {
-    private const string HttpsBaseUrl = "https://updates.example/tool/EnglishTrainer";
+    internal static readonly string HttpsBaseUrl = Environment.GetEnvironmentVariable("ENGLISHTRAINER_SERVER") ?? "https://updates.example/tool/EnglishTrainer";
 
     private const string VersionFile = "version_en.txt";
     private const string ZipFileName = "englishtrainer.zip";
@@ -182,7 +182,7 @@ public static class UpdateChecker
                     lblStatus.Text = "正在解压更新包...";
                     await Task.Delay(300);
                     Directory.CreateDirectory(extractDir);
-                    ZipFile.ExtractToDirectory(tempZipPath, extractDir, true);
+                    ZipFile.ExtractToDirectory(tempZipPath, extractDir);
 
                     // 验证解压出来的 EXE 是有效的 PE 文件
                     var extractedExePath = Path.Combine(extractDir, "EnglishTrainer.exe");
@@ -203,7 +203,7 @@ public static class UpdateChecker
                     // 创建批处理更新脚本
                     var batchScript = CreateUpdateScript(extractDir, tempZipPath);
                     var batPath = Path.Combine(Path.GetTempPath(), "EnglishTrainer_更新.bat");
-                    await File.WriteAllTextAsync(batPath, batchScript, Encoding.UTF8);
+                    File.WriteAllText(batPath, batchScript, Encoding.UTF8);
 
                     // 启动批处理脚本
                     Process.Start(new ProcessStartInfo
@@ -251,8 +251,8 @@ public static class UpdateChecker
         response.EnsureSuccessStatusCode();
 
         var totalBytes = response.Content.Headers.ContentLength ?? -1L;
-        await using var stream = await response.Content.ReadAsStreamAsync();
-        await using var fileStream = new FileStream(localPath, FileMode.Create, FileAccess.Write, FileShare.None);
+        using var stream = await response.Content.ReadAsStreamAsync();
+        using var fileStream = new FileStream(localPath, FileMode.Create, FileAccess.Write, FileShare.None);
 
         var buffer = new byte[65536]; // 64KB 缓冲区
         long totalRead = 0L;

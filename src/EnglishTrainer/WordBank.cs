@@ -14,9 +14,9 @@ namespace EnglishTrainer
         /// </summary>
         /// <remarks>
         /// This private static field is used internally by the <see cref="WordBank"/> class to store and manage the collection
-        /// of words. It is initialized as an empty list.
+        /// of words. It is initialized from words.json by <see cref="LoadWords"/>.
         /// </remarks>
-        private static List<Word> wordList = [];
+        private static List<Word> wordList = LoadWords();
 
         /// <summary>
         /// Represents a random number generator instance used for producing random numerical values.
@@ -26,5 +26,14 @@ namespace EnglishTrainer
         /// the class.
         /// </remarks>
         private static readonly Random random = new();
+
+        /// <summary>
+        /// Reads the word bank from words.json beside the program.
+        /// </summary>
+        private static List<Word> LoadWords()
+        {
+            var path = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "words.json");
+            return JsonSerializer.Deserialize<List<Word>>(System.IO.File.ReadAllText(path)) ?? [];
+        }
     }
 }
