@@ -8,7 +8,7 @@ namespace EnglishTrainer;
 // Stable per-machine learner identity (id + display name), persisted on this machine.
 public class LearnerProfile
 {
-    static readonly string Dir =
+    internal static readonly string Dir =
         Path.Combine(Environment.GetEnvironmentVariable("LocalAppData")!, "EnglishTrainer");
     static readonly string LearnerFile = Path.Combine(Dir, "learner.json");
 

@@ -65,8 +65,7 @@ namespace EnglishTrainer
     /// </summary>
     public static class MistakeManager
     {
-        static readonly string Dir =
-            Path.Combine(Environment.GetEnvironmentVariable("LocalAppData")!, "EnglishTrainer");
+        static readonly string Dir = LearnerProfile.Dir;
         static readonly string MistakesFile = Path.Combine(Dir, "mistakes.json");
         static readonly string StatsFile = Path.Combine(Dir, "stats.json");
         static readonly Random random = new();
