@@ -1,5 +1,4 @@
 using System.Net;
-using System.Net.Sockets;
 using System.Text.Json;
 
 namespace EnglishTrainer.Tests;
@@ -11,20 +10,17 @@ public class StatsSyncTests
     [Fact]
     public async Task SyncNow_PostsLearnerIdNameAndStats()
     {
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
-        Environment.SetEnvironmentVariable("ENGLISHTRAINER_SERVER", $"http://127.0.0.1:{port}");
         using var listener = new HttpListener();
-        listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+        listener.Prefixes.Add(TestData.Server + "/");
         listener.Start();
 
         var learner = LearnerProfile.Create("小明");
         MistakeManager.RecordStudyDay();
         var sync = Task.Run(StatsSync.SyncNow);
 
-        var context = await listener.GetContextAsync();
+        var received = listener.GetContextAsync();
+        Assert.Same(received, await Task.WhenAny(received, Task.Delay(15000)));
+        var context = await received;
         var body = await new StreamReader(context.Request.InputStream).ReadToEndAsync();
         context.Response.Close();
         await sync;

@@ -1,3 +1,5 @@
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -11,9 +13,24 @@ internal static class TestData
 {
     public static readonly string Dir = Path.Combine(Path.GetTempPath(), "EnglishTrainerTests_" + Guid.NewGuid().ToString("N"));
 
+    /// <summary>
+    /// UpdateChecker 在首次使用时读取 ENGLISHTRAINER_SERVER（MainForm 构造时即用到），故所有测试共用同一个本机地址
+    /// </summary>
+    public static readonly string Server = FreeLocalServer();
+
+    private static string FreeLocalServer()
+    {
+        var probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        return $"http://127.0.0.1:{port}";
+    }
+
     public static void Reset()
     {
         Environment.SetEnvironmentVariable("LocalAppData", Dir);
+        Environment.SetEnvironmentVariable("ENGLISHTRAINER_SERVER", Server);
         if (Directory.Exists(Dir)) Directory.Delete(Dir, true);
         ReloadFromDisk();
     }
