@@ -13,7 +13,7 @@ namespace EnglishTrainer
         private TrainingSession session = new TrainingSession();
         private readonly Random random = new Random();
 
-    // UI 控件在 MainForm.Designer.cs 中定义（字段与布局：cmbCount、cardPanel、btnOptionsA 等），勿在此重复声明。
+    // UI 控件字段在 MainForm.Designer.cs 中定义（cmbCount、cardPanel、btnOptionsA 等），布局在 MainForm.Layout.cs，勿在此重复声明。
 
     private readonly List<char> _userFillIn = new List<char>();  // 已填入的字母列表
     private readonly List<int> _filledPositions = new List<int>(); // 每个已填字母对应的原始位置
