@@ -5,7 +5,7 @@ namespace EnglishTrainer
 
     public partial class MainForm : Form
     {
-        #region UI Components (Redesigned)
+        #region UI Components
 
         private ComboBox cmbCount = null!;
         private Button btnStart = null!, btnStop = null!, btnMistakeBook = null!, btnReview = null!, btnStats = null!, btnExport = null!, btnImport = null!;
