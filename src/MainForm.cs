@@ -360,7 +360,6 @@ namespace EnglishTrainer
             for (int i = 0; i < options.Count && i < buttons.Length; i++)
             {
                 buttons[i].Text = letters[i] + ". " + options[i];
-                int capturedI = i;
                 string capturedOpt = options[i];
 
                 EventHandler handler = (s, e) =>

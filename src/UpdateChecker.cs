@@ -140,12 +140,10 @@ public static class UpdateChecker
                         if (localHash != remoteHash)
                         {
                             // 定位首个不同字符的位置
-                            var rc = remoteHash.Select(c => (byte)c).ToArray();
-                            var lc = localHash.Select(c => (byte)c).ToArray();
                             int diffPos = -1;
-                            for (int i = 0; i < Math.Min(rc.Length, lc.Length); i++)
+                            for (int i = 0; i < Math.Min(remoteHash.Length, localHash.Length); i++)
                             {
-                                if (rc[i] != lc[i]) { diffPos = i; break; }
+                                if (remoteHash[i] != localHash[i]) { diffPos = i; break; }
                             }
                             var remoteSample = remoteHash.Substring(0, Math.Min(32, remoteHash.Length));
                             var localSample = localHash.Substring(0, Math.Min(32, localHash.Length));
@@ -168,8 +166,7 @@ public static class UpdateChecker
                         // 尝试打开 ZIP 结构，确认是合法 ZIP 格式
                         try
                         {
-                            var testRead = ZipFile.OpenRead(tempZipPath);
-                            testRead.Dispose();
+                            ZipFile.OpenRead(tempZipPath).Dispose();
                         }
                         catch
                         {
